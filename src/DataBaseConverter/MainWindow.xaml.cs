@@ -11,8 +11,6 @@ namespace DataReplication
     /// </summary>
     public partial class MainWindow : Window
     {
-        public string UserID = "";
-
         public void SQL_EBLSABARUN(string SQL)
         {
             try

@@ -19,27 +19,6 @@ namespace DataReplication
     public partial class MainWindow : Window
     {
 
-        struct NewCyvelinFinanceID
-        {
-            public int Fare;
-            public int Comision;
-            public int Terminal;
-            public int Insu;
-            public int TaxPlus;
-            public int Bascule;
-            public int DrvFare;
-            public int LoadCost;
-            public int PreFare;
-            public int TotalFare;
-            public int Bills;
-            public int MinFare;
-            public int OverWeightFare;
-            public int InsuTaxPlus;
-            public int UnLoadCost;
-            public int DrvRem;
-
-        }
-
         private void InsertBLCalcreg(string ID, NewCyvelinFinance FAINANCE)
         {
             try
@@ -147,67 +126,6 @@ namespace DataReplication
                 System.Windows.Forms.MessageBox.Show("STP_Insert_BLCalcRegFromOldCyvelin #" + E.Message);
 
             }
-        }
-
-        struct Driver
-        {
-            public string Name;
-            public string Fam;
-            public string nationCode;
-            public string address;
-            public string driverTel;
-            public string livingCity;
-            public string description;
-            public string ID;
- 
-        }
-
-        struct Vehicle
-        {
-            public string Plaque;
-            public string PlaqueSeri;
-            public string DamTC;
-            public string Capacity;
-            public string description;
-        }
-
-        struct InsuInfo
-        {
-            public string ContractNo;
-            public string InsuranceCoName;
-            public string BranchCode;
-            public string BranchName;
-            public string OfficeCode;
-            public string Company_Code;
-            public string EndPoint;
-            public string StartDate;
-            public string EndDate;
-            public bool Active;
-            public bool InsuTRC;
-            public bool IsCargo;
-            public bool IsBodyPolicy;
-        
-        }
-
-        struct NewCyvelinFinance
-        {
-            public int Fare;
-            public int Comision;
-            public int Terminal;
-            public int Insu;
-            public int TaxPlus;
-            public int Bascule;
-            public int DrvFare;
-            public int LoadCost;
-            public int PreFare;
-            public int TotalFare;
-            public int Biils;
-            public int MinFare;
-            public int OverWeightFare;
-            public int InsuTaxPlus;
-            public int UNLoadCost;
-            public int DrvRem;
-
         }
 
         private NewCyvelinFinance GetCyvelinFinance(int BLID, int TotalFare, int PreFare)

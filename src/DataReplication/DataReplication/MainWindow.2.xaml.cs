@@ -154,7 +154,7 @@ namespace DataReplication
             string Fname = "";
             try
             {
-                using (SqlConnection CON = new SqlConnection(Init_ConnectionAlmas("MASTER")))
+                using (SqlConnection CON = new SqlConnection(Init_ConnectionFentedor("MASTER")))
                 {
                     CON.Open();
                     using (SqlCommand CMD = CON.CreateCommand())

@@ -11,35 +11,6 @@ namespace DataReplication
     /// </summary>
     public partial class MainWindow : Window
     {
-        internal System.Windows.Controls.Button button1;
-        internal System.Windows.Controls.RadioButton rbCurrent;
-        internal System.Windows.Controls.RadioButton rbCyvelinPath;
-        internal System.Windows.Controls.Button btnGetPath;
-        internal System.Windows.Controls.ProgressBar prgBar;
-        internal System.Windows.Controls.CheckBox chkPerson;
-        internal System.Windows.Controls.CheckBox chkBLInfo;
-        internal System.Windows.Controls.Label lblPersent;
-        internal System.Windows.Controls.TextBox txtTatarikh;
-        internal System.Windows.Controls.TextBox txtAzTarikh;
-        internal System.Windows.Controls.Label label1;
-        internal System.Windows.Controls.Label label2;
-        internal System.Windows.Controls.RadioButton rbCyvelinBack;
-        internal System.Windows.Controls.Button btnGetBack;
-        internal System.Windows.Controls.RadioButton rbEBLPath;
-        internal System.Windows.Controls.Button btnGetEBL;
-        internal System.Windows.Controls.RadioButton rbFromRMTO;
-        internal System.Windows.Controls.RadioButton rbAlmas;
-        internal System.Windows.Controls.RadioButton rbBahaee;
-        internal System.Windows.Controls.RadioButton rbEBLBackUP;
-        internal System.Windows.Controls.RadioButton rbExcel;
-        internal System.Windows.Controls.Button btnGetExcelk;
-        internal System.Windows.Controls.Button btnGetEBLBack;
-        internal System.Windows.Controls.Button btnGetRMTO;
-        internal System.Windows.Controls.TextBox txtCMPCode;
-        internal System.Windows.Controls.Label label2_Copy;
-        internal System.Windows.Controls.TextBox txtUserName;
-        internal System.Windows.Controls.Label label2_Copy1;
-
         public string UserID = "";
         public string CompanyCoe = "";
         public string SABACNN = "";
@@ -189,19 +160,19 @@ namespace DataReplication
                     {
                         Create_SAFERViews();
                         Create_AlmasViews();
-                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkALMASData);
+                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkFENTEDORData);
                         SetMaxBLSAFERValue();
                     }
                     break;
 
                 case REPSTATE.BAHAEE:
-                    bool resultBaa = ExistDBBahaee("HamlNaghl");
+                    bool resultBaa = ExistDBRenteno("HamlNaghl");
                     if (resultBaa == true)
                     {
                         Create_SAFERViews();
                         Create_BahaeeViews();
-                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkBAHAEEData);
-                        SetMaxBLBahaeeValue();
+                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkRENTENOData);
+                        SetMaxBLRentenoValue();
                     }
                     break;
 
