@@ -32,7 +32,7 @@ namespace DataReplication
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
-                    string str_SQL = "SELECT  * From View_Renteno ORDER BY BLNO ";
+                    string str_SQL = "SELECT  * From View_Bahaee ORDER BY BLNO ";
 
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 0;
@@ -600,7 +600,7 @@ namespace DataReplication
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
-                    string str_SQL = "SELECT BLNo From View_Fentedor ORDER BY BLNo";
+                    string str_SQL = "SELECT BLNo From View_Almas ORDER BY BLNo";
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 0;
                     cmd.CommandText = str_SQL;
@@ -630,7 +630,7 @@ namespace DataReplication
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
-                    string str_SQL = "SELECT BLNo From View_Renteno ORDER BY BLNo";
+                    string str_SQL = "SELECT BLNo From View_Bahaee ORDER BY BLNo";
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 0;
                     cmd.CommandText = str_SQL;

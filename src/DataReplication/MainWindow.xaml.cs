@@ -295,7 +295,7 @@ namespace DataReplication
                 cn.Open();
                 using (SqlCommand cmd = cn.CreateCommand())
                 {
-                    string strsql = "SELECT  * From View_Fentedor ORDER BY BLNo ";
+                    string strsql = "SELECT  * From View_Almas ORDER BY BLNo ";
 
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 0;
