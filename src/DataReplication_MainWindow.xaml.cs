@@ -457,7 +457,7 @@ namespace DataReplication
 
         private void SetMaxPersonValue()
         {
-            using (SqlConnection conn = new SqlConnection(Init_ConnectionCyvelin("ellenia2a")))
+            using (SqlConnection conn = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -489,7 +489,7 @@ namespace DataReplication
         }
         private void SetMaxBLValue()
         {
-            using (SqlConnection conn = new SqlConnection(Init_ConnectionCyvelin("ellenia2a")))
+            using (SqlConnection conn = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -560,7 +560,7 @@ namespace DataReplication
         }
         private void SetMaxBLCyvelinEBLValue()
         {
-            using (SqlConnection conn = new SqlConnection(Init_Connection("ellenia2a")))
+            using (SqlConnection conn = new SqlConnection(Init_Connection("amirkabir2a")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())

@@ -399,7 +399,7 @@ namespace DataReplication
         {
             try
             {
-                using (SqlConnection AdodbConnection = new System.Data.SqlClient.SqlConnection(Init_ConnectionCyvelin("ellenia2a")))
+                using (SqlConnection AdodbConnection = new System.Data.SqlClient.SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
                 {
                     AdodbConnection.Open();
                     using (SqlCommand CmdDelF = AdodbConnection.CreateCommand())

@@ -15,7 +15,7 @@ namespace DataReplication
         {
             try
             {
-                using (SqlConnection SQLCON1 = new SqlConnection(Init_Connection("ellenia2a")))
+                using (SqlConnection SQLCON1 = new SqlConnection(Init_Connection("amirkabir2a")))
                 {
                     SQLCON1.Open();
                     using (SqlCommand CMDSQL = SQLCON1.CreateCommand())
@@ -162,7 +162,7 @@ namespace DataReplication
         {
             object retID = Guid.Empty;
             PersonInfo PERSON = new PersonInfo();
-            using (SqlConnection CONSABA1 = new SqlConnection(Init_ConnectionCyvelin("ellenia2a")))
+            using (SqlConnection CONSABA1 = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
             {
                 CONSABA1.Open();
                 using (SqlCommand CMDSABA1 = CONSABA1.CreateCommand())

@@ -134,7 +134,7 @@ namespace DataReplication
             byte MANDCODE = (byte)0;
             int VALUE = 0;
             NewCyvelinFinance SABAFINANCE = new NewCyvelinFinance();
-            using (SqlConnection SqlConn = new SqlConnection(Init_ConnectionCyvelin("ellenia2a")))
+            using (SqlConnection SqlConn = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
             {
                 SqlConn.Open();
                 using (SqlCommand SqlCmd = SqlConn.CreateCommand())
@@ -616,7 +616,7 @@ namespace DataReplication
                     {
                         FileInfo FI = new FileInfo(BackPath);
                         string BackDir = FI.Directory.ToString();
-                        string SQLSTR = "RESTORE DATABASE ellenia2a FROM DISK = '" + BackPath.Replace("'", "''") + "' WITH RECOVERY, MOVE 'ellenia2a_Data' TO  '" + BackDir.Replace("'", "''") + "\\ellenia2a.mdf' , MOVE 'ellenia2a_Log' TO '" + BackDir.Replace("'", "''") + "\\ellenia2a_log.ldf' ";
+                        string SQLSTR = "RESTORE DATABASE amirkabir2a FROM DISK = '" + BackPath.Replace("'", "''") + "' WITH RECOVERY, MOVE 'amirkabir2a_Data' TO  '" + BackDir.Replace("'", "''") + "\\amirkabir2a.mdf' , MOVE 'amirkabir2a_Log' TO '" + BackDir.Replace("'", "''") + "\\amirkabir2a_log.ldf' ";
                         SqlCmd.CommandText = SQLSTR;
                         SqlCmd.CommandTimeout = 0;
                         SqlCmd.CommandType = CommandType.Text;

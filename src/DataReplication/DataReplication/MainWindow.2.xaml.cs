@@ -70,7 +70,7 @@ namespace DataReplication
         private void radioButton1_Checked(object sender, RoutedEventArgs e)
         {
             DisableAllBTN();
-            CURRENTSTATE = REPSTATE.SABAPATH;
+            CURRENTSTATE = REPSTATE.CYVELIN;
         }
 
 
@@ -214,7 +214,7 @@ namespace DataReplication
         {
                 try
                 {
-                    if (ExistDB("amirkabir2a"))
+                    if (ExistDB("amirkabir2a") == false)
                     { Attach_DBFile(Path); }
                     else
                     {
