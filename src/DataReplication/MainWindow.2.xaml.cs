@@ -332,8 +332,13 @@ namespace DataReplication
         {
             if (txtUserName.Text.Trim() != "")
             {
-                string SQL_STR = "EXEC STP_Insert_User N'" + txtUserName.Text.Trim().Replace("'", "''") + "' ,'', '' , '123456' , '123456' , ''  , '' , '" + Convert_Gr_Sh(System.DateTime.Now) + " 00:00:00'";
+                string UserSQL = "SELECT ID From tbl_Users WHERE UserName = N'" + txtUserName.Text.Trim().Replace("'", "''") + "'";
+                bool IsNewUser = GetFieldData("ID", UserSQL) == null;
+                string Password = System.Guid.NewGuid().ToString("N").Substring(0, 8);
+                string SQL_STR = "EXEC STP_Insert_User N'" + txtUserName.Text.Trim().Replace("'", "''") + "' ,'', '' , '" + Password + "' , '" + Password + "' , ''  , '' , '" + Convert_Gr_Sh(System.DateTime.Now) + " 00:00:00'";
                 SQL_SABARUN(SQL_STR, "CYVELIN");
+                if (IsNewUser && GetFieldData("ID", UserSQL) != null)
+                    System.Windows.Forms.MessageBox.Show("رمز عبور کاربر " + txtUserName.Text.Trim() + " : " + Password);
                 using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Init_Connection("CYVELIN")))
                 {
                     conn.Open();
