@@ -44,6 +44,7 @@ namespace DataReplication
                             while (reader.Read())
                             {
                                 worker.ReportProgress(cntrow += 1);
+                                senderId = receiverId = sabafindId = contractId = Guid.Empty;
 
                                 BLGood blgood = new BLGood();
                                 try
@@ -160,7 +161,7 @@ namespace DataReplication
                                         Driver1Info.nationCode = CHKNull(reader["Drv1Nation"]).ToString(); ;
                                         SaveSaferDriver(bl.Driver1, Driver1Info);
                                     }
-                                    if (bl.Driver2 != "")
+                                    if (bl.Driver2 != "" && bl.Driver2 != "0")
                                     {
                                         Driver Driver2Info = new Driver();
                                         Driver2Info.livingCity = CHKNull(reader["Drv2livingCity"]).ToString();
@@ -207,6 +208,7 @@ namespace DataReplication
                                 catch (Exception xxx)
                                 {
                                     System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + xxx.Message);
+                                    continue;
                                 }
                                 NewCyvelinFinance Finprofile = new NewCyvelinFinance();
                                 try
@@ -273,6 +275,7 @@ namespace DataReplication
                             while (reader.Read())
                             {
                                 worker.ReportProgress(cntrow += 1);
+                                senderId = receiverId = ownerId = Guid.Empty;
 
                                 #region InsertBLData
                                 if (IsBLData)
@@ -411,8 +414,10 @@ namespace DataReplication
 
                                         InsertOwnerFromEBL(InfoOwner);
                                     }
-                                    catch (Exception)
+                                    catch (Exception xxx)
                                     {
+                                        System.Windows.Forms.MessageBox.Show("InsertBLFromEBL # " + xxx.Message);
+                                        continue;
                                     }
                                     try
                                     {

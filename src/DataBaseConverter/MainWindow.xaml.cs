@@ -179,8 +179,8 @@ namespace DataReplication
                             while (SQLREAD1.Read())
                             {
                                 PERSON.Code = Convert.ToInt32(CHKNull(SQLREAD1["Code"]));
-                                PERSON.PreName = CHKNull(SQLREAD1["Name"]).ToString().Split(' ')[0];
-                                PERSON.Name = CHKNull(SQLREAD1["Name"]).ToString().Replace(PERSON.PreName, "");
+                                PERSON.PreName = CHKNull(SQLREAD1["Name"]).ToString().Split(' ').Length > 1 ? CHKNull(SQLREAD1["Name"]).ToString().Split(' ')[0] : "";
+                                PERSON.Name = CHKNull(SQLREAD1["Name"]).ToString().Substring(PERSON.PreName.Length).Trim();
                                 PERSON.Family = CHKNull(SQLREAD1["Family"]).ToString();
                                 PERSON.Nation = CHKNull(SQLREAD1["Nation"]).ToString();
                                 PERSON.Law = Convert.ToBoolean(CHKNull(SQLREAD1["Law"]));
@@ -198,6 +198,7 @@ namespace DataReplication
                     catch (Exception exception)
                     {
                         System.Windows.Forms.MessageBox.Show("READ PERSON # " + exception.Message);
+                        return Guid.Empty;
                     }
                     
                 }
@@ -278,6 +279,7 @@ namespace DataReplication
                     catch (Exception exception)
                     {
                         System.Windows.Forms.MessageBox.Show("FILL PERSON With SQL # " + exception.Message);
+                        return Guid.Empty;
                     }
 
                 }
@@ -340,8 +342,9 @@ namespace DataReplication
                 return retID;
             }
            
-            catch (Exception )
+            catch (Exception exception)
             {
+                System.Windows.Forms.MessageBox.Show("InsertSaferPerson # " + exception.Message);
                 return Guid.Empty;
             }
         }
@@ -416,8 +419,9 @@ namespace DataReplication
 
                 RunSTP("STP_Insert_BLFormOldCyvelin", SQLPARAMBL);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                throw new Exception(exception.Message);
             }
         }
 
@@ -468,8 +472,9 @@ namespace DataReplication
 
                 
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                throw new Exception(exception.Message);
             }
         }
 

@@ -412,7 +412,7 @@ namespace DataReplication
             }
             catch (Exception E)
             {
-
+                System.Windows.Forms.MessageBox.Show("InsertInsuContract # " + E.Message);
             }
             return INSUINFOID;
             
@@ -484,7 +484,7 @@ namespace DataReplication
                 return false;
             Divider = _Date.Substring(pos1 + 1, _Date.Length - pos1 - 1);
             pos2 = _Date.LastIndexOf("/");
-            if (pos2 == -1)
+            if (pos1 != 4 || pos2 != 7)
                 return false;
             for (int i = 0; i < _Date.Length; i++)
             {

@@ -19,6 +19,7 @@ namespace DataReplication
                 foreach(DataRow rdr in dtexcel.Rows)
                 {
                     worker.ReportProgress(iProgress = iProgress + 1);
+                    BL_Goods = BL_Contract = BL_Sender = BL_Reciver = Guid.Empty;
                     InsuInfo InsuInf = new InsuInfo();
                     try
                     {
@@ -54,9 +55,9 @@ namespace DataReplication
                         InsertBLGood(_good);
                         BL_Goods = _good.ID;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        MessageBox.Show("InsertBLGood #" + ex.Message);
                     }
 
 
@@ -209,7 +210,7 @@ namespace DataReplication
                         string[] ArrOwnerName = CHKNull(rdr["OwnerName"]).ToString().Split(' ');
                         ownerInfo.PreName = ArrOwnerName[0].Trim();
                         ownerInfo.Name = ArrOwnerName.Length > 1 ? ArrOwnerName[1].Trim() : "";
-                        ownerInfo.Family = ArrOwnerName.Length > 2 ? string.Join(" ", ArrOwnerName).Replace(ArrOwnerName[0], "").Replace(ArrOwnerName[1], "").Trim() : "";
+                        ownerInfo.Family = ArrOwnerName.Length > 2 ? string.Join(" ", ArrOwnerName, 2, ArrOwnerName.Length - 2).Trim() : "";
                         ownerInfo.Mobile = "";
                         ownerInfo.Tel = "";
                         ownerInfo.Fax = "";
@@ -222,6 +223,7 @@ namespace DataReplication
                     catch (Exception x)
                     {
                         MessageBox.Show("InsertBLFromEBL #" + x.Message);
+                        continue;
                     }
                     //Financial profile---- Dabait accounts
                     NewCyvelinFinance profile = new NewCyvelinFinance(); //Dabit account
@@ -307,6 +309,7 @@ namespace DataReplication
                             while (rdr.Read())
                             {
                                 worker.ReportProgress(iProgress = iProgress + 1);
+                                BL_Goods = BL_Sender = BL_Reciver = Guid.Empty;
                                 //Good
                                 BLGood _good = new BLGood();
                                 try
@@ -422,7 +425,7 @@ namespace DataReplication
                                         SaveSaferDriver(BLItems.Driver1, driver);
                                     }
 
-                                    if (BLItems.Driver2 != "")
+                                    if (BLItems.Driver2 != "" && BLItems.Driver2 != "0")
                                     {
                                         Driver driver = new Driver();
                                         driver.livingCity = CHKNull(rdr["Drv2livingCity"]).ToString();
@@ -435,8 +438,8 @@ namespace DataReplication
                                     if (BLItems.Vehicle != "")
                                     {
                                         Vehicle vehicle = new Vehicle();
-                                        vehicle.Plaque = CHKNull(rdr["Drv1livingCity"]).ToString();
-                                        vehicle.PlaqueSeri = CHKNull(rdr["Drv1Tel"]).ToString();
+                                        vehicle.Plaque = CHKNull(rdr["Plaque"]).ToString();
+                                        vehicle.PlaqueSeri = CHKNull(rdr["PlaqueSeri"]).ToString();
                                         SaveSaferVehivle(BLItems.Vehicle, vehicle);
                                     }
 
@@ -470,6 +473,7 @@ namespace DataReplication
                                 catch (Exception x)
                                 {
                                     MessageBox.Show("InsertBLFromEBL #" + x.Message);
+                                    continue;
                                 }
 
                                 //Financial profile---- Dabait accounts

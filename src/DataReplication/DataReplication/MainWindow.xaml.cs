@@ -212,8 +212,8 @@ namespace DataReplication
                                 PersonInfo pInfo = new PersonInfo();
 
                                 pInfo.Code = Convert.ToInt32(CHKNull(reader["Code"]));
-                                pInfo.PreName = CHKNull(reader["Name"]).ToString().Split(' ')[0];
-                                pInfo.Name = CHKNull(reader["Name"]).ToString().Replace(pInfo.PreName, "");
+                                pInfo.PreName = CHKNull(reader["Name"]).ToString().Split(' ').Length > 1 ? CHKNull(reader["Name"]).ToString().Split(' ')[0] : "";
+                                pInfo.Name = CHKNull(reader["Name"]).ToString().Substring(pInfo.PreName.Length).Trim();
                                 pInfo.Family = CHKNull(reader["Family"]).ToString();
                                 pInfo.Nation = CHKNull(reader["Nation"]).ToString();
                                 pInfo.Law = Convert.ToBoolean(CHKNull(reader["Law"]));
@@ -352,6 +352,8 @@ namespace DataReplication
                                 catch (Exception ex)
                                 {
                                     System.Windows.Forms.MessageBox.Show("InsertBL# " + ex.Message);
+                                    worker.ReportProgress(++counter);
+                                    continue;
                                 }
 
                                 // Calcreg
@@ -493,6 +495,8 @@ namespace DataReplication
                                 catch (Exception ex)
                                 {
                                     System.Windows.Forms.MessageBox.Show("InsertBL# " + ex.Message);
+                                    worker.ReportProgress(++counter);
+                                    continue;
                                 }
 
                                 //Calcreg
@@ -536,6 +540,7 @@ namespace DataReplication
                 foreach (System.Data.DataRow dr in dtexcel.Rows)
                 {
                     worker.ReportProgress(++counter);
+                    blGood = sender_id = insurance = sender_Person_id = Guid.Empty;
                     #region InsertInsuContract
 
                     InsuInfo iinfo = new InsuInfo();
@@ -574,8 +579,9 @@ namespace DataReplication
                         blGood = bg.ID;
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        System.Windows.Forms.MessageBox.Show("InsertBLGood #" + ex.Message);
                     }
                     #endregion
 
@@ -628,7 +634,7 @@ namespace DataReplication
                         pInfo.Tels = "";
                         pInfo.Fax = "";
                         pInfo.Mobile = "";
-                        pInfo.Repository = CHKNull(dr["RECEIVEPOSTI"]).ToString();
+                        pInfo.Repository = CHKNull(dr["RECEIVECODE"]).ToString();
 
                         sender_id = (Guid)InsertSaferPerson(pInfo);
                         #endregion
@@ -735,8 +741,10 @@ namespace DataReplication
 
                         InsertBLFromEBL(bl);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + ex.Message);
+                        continue;
                     }
 
                     //Calcreg
