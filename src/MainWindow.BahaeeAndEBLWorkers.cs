@@ -18,7 +18,7 @@ namespace DataReplication
     /// </summary>
     public partial class MainWindow : Window
     {
-        private void bw_DoWorkRENTENOData(object sender, DoWorkEventArgs e)
+        private void bw_DoWorkBAHAEEData(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             Guid senderId = Guid.Empty;
@@ -27,7 +27,7 @@ namespace DataReplication
             Guid contractId = Guid.Empty;
             int cntrow = 0;
 
-            using (SqlConnection conn = new SqlConnection(Init_ConnectionRenteno("HamlNaghl")))
+            using (SqlConnection conn = new SqlConnection(Init_ConnectionBahaee("HamlNaghl")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -240,7 +240,7 @@ namespace DataReplication
                     }
                     catch (Exception ex)
                     {
-                        System.Windows.Forms.MessageBox.Show("bw_DoWorkFENTEDORData # " + ex.Message);
+                        System.Windows.Forms.MessageBox.Show("bw_DoWorkBAHAEEData # " + ex.Message);
                     }
                 }
                 conn.Close();
@@ -600,7 +600,7 @@ namespace DataReplication
         }
         private void SetMaxBLSAFERValue()
         {
-            using (SqlConnection conn = new SqlConnection(Init_ConnectionFentedor("SaferTCDB")))
+            using (SqlConnection conn = new SqlConnection(Init_ConnectionAlmas("SaferTCDB")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -628,9 +628,9 @@ namespace DataReplication
                 conn.Close();
             }
         }
-        private void SetMaxBLRentenoValue()
+        private void SetMaxBLBahaeeValue()
         {
-            using (SqlConnection conn = new SqlConnection(Init_ConnectionRenteno("HamlNaghl")))
+            using (SqlConnection conn = new SqlConnection(Init_ConnectionBahaee("HamlNaghl")))
             {
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -652,7 +652,7 @@ namespace DataReplication
                     }
                     catch (Exception ex)
                     {
-                        System.Windows.Forms.MessageBox.Show("SetMaxBLRentenoValue # " + ex.Message);
+                        System.Windows.Forms.MessageBox.Show("SetMaxBLBahaeeValue # " + ex.Message);
                     }
                 }
                 conn.Close();
@@ -765,7 +765,7 @@ namespace DataReplication
             { throw new Exception(ex.Message); }
 
         }
-        public string Init_ConnectionFentedor(string Catalog)
+        public string Init_ConnectionAlmas(string Catalog)
         {
             try
             {

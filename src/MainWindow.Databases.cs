@@ -13,7 +13,7 @@ namespace DataReplication
     public partial class MainWindow : Window
     {
         #region Global Functions
-        public string Init_ConnectionRenteno(string Catalog)
+        public string Init_ConnectionBahaee(string Catalog)
         {
             try
             {
@@ -154,7 +154,7 @@ namespace DataReplication
             string Fname = "";
             try
             {
-                using (SqlConnection CON = new SqlConnection(Init_ConnectionFentedor("MASTER")))
+                using (SqlConnection CON = new SqlConnection(Init_ConnectionAlmas("MASTER")))
                 {
                     CON.Open();
                     using (SqlCommand CMD = CON.CreateCommand())
@@ -179,13 +179,13 @@ namespace DataReplication
             return RetVal;
         }
 
-        private bool ExistDBRenteno(string DB)
+        private bool ExistDBBAHAEE(string DB)
         {
             bool RetVal = false;
             string Fname = "";
             try
             {
-                using (SqlConnection CON = new SqlConnection(Init_ConnectionRenteno("MASTER")))
+                using (SqlConnection CON = new SqlConnection(Init_ConnectionBahaee("MASTER")))
                 {
                     CON.Open();
                     using (SqlCommand CMD = CON.CreateCommand())

@@ -286,13 +286,13 @@ namespace DataReplication
                 MessageBox.Show("bw_DoWorkRMTOData # "+ ex.Message);
             }
         }
-        private void bw_DoWorkFENTEDORData(object sender, DoWorkEventArgs e)
+        private void bw_DoWorkALMASData(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             Guid BL_Goods = Guid.Empty, BL_Sender = Guid.Empty, BL_Reciver = Guid.Empty;
             int iProgress = 0;
 
-            using (SqlConnection cn = new SqlConnection(Init_ConnectionFentedor("SaferTCDB")))
+            using (SqlConnection cn = new SqlConnection(Init_ConnectionAlmas("SaferTCDB")))
             {
                 cn.Open();
                 using (SqlCommand cmd = cn.CreateCommand())
@@ -507,7 +507,7 @@ namespace DataReplication
                     }
                     catch (Exception x)
                     {
-                        MessageBox.Show("bw_DoWorkFENTEDORData # "+ x.Message);
+                        MessageBox.Show("bw_DoWorkALMASData # "+ x.Message);
                     }
                 }
                 cn.Close();

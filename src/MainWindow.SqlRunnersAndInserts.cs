@@ -84,7 +84,7 @@ namespace DataReplication
         {
             try
             {
-                using (SqlConnection SQLCON1 = new SqlConnection(Init_ConnectionFentedor(CAT)))
+                using (SqlConnection SQLCON1 = new SqlConnection(Init_ConnectionAlmas(CAT)))
                 {
                     SQLCON1.Open();
                     using (SqlCommand CMDSQL = SQLCON1.CreateCommand())
@@ -107,7 +107,7 @@ namespace DataReplication
         {
             try
             {
-                using (SqlConnection SQLCON1 = new SqlConnection(Init_ConnectionRenteno(CAT)))
+                using (SqlConnection SQLCON1 = new SqlConnection(Init_ConnectionBahaee(CAT)))
                 {
                     SQLCON1.Open();
                     using (SqlCommand CMDSQL = SQLCON1.CreateCommand())
@@ -122,7 +122,7 @@ namespace DataReplication
             }
             catch (Exception exception)
             {
-                System.Windows.Forms.MessageBox.Show("SQL_RENTENO RUN # " + exception.Message);
+                System.Windows.Forms.MessageBox.Show("SQL_BAHAEERUN # " + exception.Message);
             }
         }
      

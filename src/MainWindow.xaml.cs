@@ -160,19 +160,19 @@ namespace DataReplication
                     {
                         Create_SAFERViews();
                         Create_AlmasViews();
-                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkFENTEDORData);
+                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkALMASData);
                         SetMaxBLSAFERValue();
                     }
                     break;
 
                 case REPSTATE.BAHAEE:
-                    bool resultBaa = ExistDBRenteno("HamlNaghl");
+                    bool resultBaa = ExistDBBAHAEE("HamlNaghl");
                     if (resultBaa == true)
                     {
                         Create_SAFERViews();
                         Create_BahaeeViews();
-                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkRENTENOData);
-                        SetMaxBLRentenoValue();
+                        bw.DoWork += new DoWorkEventHandler(bw_DoWorkBAHAEEData);
+                        SetMaxBLBahaeeValue();
                     }
                     break;
 
