@@ -21,9 +21,9 @@ namespace DataReplication
         private void bw_DoWorkBAHAEEData(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
+            Guid goodId = Guid.Empty;
             Guid senderId = Guid.Empty;
             Guid receiverId = Guid.Empty;
-            Guid sabafindId = Guid.Empty;
             Guid contractId = Guid.Empty;
             int cntrow = 0;
 
@@ -44,7 +44,7 @@ namespace DataReplication
                             while (reader.Read())
                             {
                                 worker.ReportProgress(cntrow += 1);
-                                senderId = receiverId = sabafindId = contractId = Guid.Empty;
+                                goodId = senderId = receiverId = contractId = Guid.Empty;
 
                                 BLGood blgood = new BLGood();
                                 try
@@ -60,11 +60,11 @@ namespace DataReplication
                                     blgood.FullBascule = "0";
                                     blgood.NetWeight = CHKNull(reader["Weight"]).ToString();
                                     InsertBLGood(blgood);
-                                    senderId = blgood.ID;
+                                    goodId = blgood.ID;
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertBLGood #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertBLGood #" + ex.Message);
                                 }
                                 PersonInfo PersonInfo = new PersonInfo();
                                 try
@@ -84,11 +84,11 @@ namespace DataReplication
                                     PersonInfo.Fax = "";
                                     PersonInfo.Mobile = CHKNull(reader["S_Mobile"]).ToString();
                                     PersonInfo.Repository = CHKNull(reader["S_PostCode"]).ToString();
-                                    receiverId = (Guid)InsertSaferPerson(PersonInfo);
+                                    senderId = (Guid)InsertSaferPerson(PersonInfo);
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertSaferPerson S #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertSaferPerson S #" + ex.Message);
                                 }
                                 try
                                 {
@@ -107,11 +107,11 @@ namespace DataReplication
                                     PersonInfo.Fax = "";
                                     PersonInfo.Mobile = CHKNull(reader["R_Mobile"]).ToString();
                                     PersonInfo.Repository = CHKNull(reader["R_PostCode"]).ToString();
-                                    sabafindId = (Guid)InsertSaferPerson(PersonInfo);
+                                    receiverId = (Guid)InsertSaferPerson(PersonInfo);
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertSaferPerson R #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertSaferPerson R #" + ex.Message);
                                 }
                                 InsuInfo InsuInfo = new InsuInfo();
                                 try
@@ -122,9 +122,9 @@ namespace DataReplication
                                     InsuInfo.InsuranceCoName = Com;
                                     contractId = (Guid)InsertInsuContract(InsuInfo);
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertInsuContract #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertInsuContract #" + ex.Message);
                                 }
                                 BL bl = new BL();
                                 try
@@ -198,16 +198,16 @@ namespace DataReplication
                                     bl.MainTC = "";
                                     bl.DriverCash = false;
                                     bl.TechnicalExamManager = "";
-                                    bl.Sender = receiverId;
-                                    bl.Receiver = sabafindId;
-                                    bl.Goods = senderId;
+                                    bl.Sender = senderId;
+                                    bl.Receiver = receiverId;
+                                    bl.Goods = goodId;
                                     bl.ContractID = contractId;
 
                                     InsertBLFromEBL(bl);
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + ex.Message);
                                     continue;
                                 }
                                 NewCyvelinFinance Finprofile = new NewCyvelinFinance();
@@ -229,9 +229,9 @@ namespace DataReplication
 
                                     InsertBLCalcreg(bl.ID.ToString(), Finprofile);
                                 }
-                                catch (Exception xxx)
+                                catch (Exception ex)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + xxx.Message);
+                                    System.Windows.Forms.MessageBox.Show("InsertBLFromEBL #" + ex.Message);
 
                                 }
                             }
@@ -249,9 +249,9 @@ namespace DataReplication
         private void bw_DoWorkEBLData(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
+            Guid goodId = Guid.Empty;
             Guid senderId = Guid.Empty;
             Guid receiverId = Guid.Empty;
-            Guid ownerId = Guid.Empty;
 
             int cntrow = 0;
             using (SqlConnection conn = new SqlConnection(Init_Connection("CYVELIN1")))
@@ -275,7 +275,7 @@ namespace DataReplication
                             while (reader.Read())
                             {
                                 worker.ReportProgress(cntrow += 1);
-                                senderId = receiverId = ownerId = Guid.Empty;
+                                goodId = senderId = receiverId = Guid.Empty;
 
                                 #region InsertBLData
                                 if (IsBLData)
@@ -293,23 +293,23 @@ namespace DataReplication
                                         blgood.FullBascule = CHKNull(reader["FullBascule"]).ToString();
                                         blgood.NetWeight = CHKNull(reader["NetWeight"]).ToString();
                                         InsertBLGood(blgood);
-                                        senderId = blgood.ID;
+                                        goodId = blgood.ID;
                                     }
-                                    catch (Exception xxx)
+                                    catch (Exception ex)
                                     {
-                                        System.Windows.Forms.MessageBox.Show("InsertBLGood # " + xxx.Message);
+                                        System.Windows.Forms.MessageBox.Show("InsertBLGood # " + ex.Message);
 
                                     }
                                     string Sender = CHKNull(reader["senderID"]).ToString();
                                     string Recev = CHKNull(reader["receiverID"]).ToString();
                                     try
                                     {
-                                        receiverId = (Guid)InsertPerson(Sender);
-                                        ownerId = (Guid)InsertPerson(Recev);
+                                        senderId = (Guid)InsertPerson(Sender);
+                                        receiverId = (Guid)InsertPerson(Recev);
                                     }
-                                    catch (Exception xxx)
+                                    catch (Exception ex)
                                     {
-                                        System.Windows.Forms.MessageBox.Show("InsertPerson # " + xxx.Message);
+                                        System.Windows.Forms.MessageBox.Show("InsertPerson # " + ex.Message);
 
                                     }
                                     BL bl = new BL();
@@ -392,9 +392,9 @@ namespace DataReplication
                                         bl.MainTC = CHKNull(reader["MainTC"]).ToString();
                                         bl.DriverCash = Convert.ToBoolean(CHKNull(reader["DriverCash"]));
 
-                                        bl.Sender = receiverId;
-                                        bl.Receiver = ownerId;
-                                        bl.Goods = senderId;
+                                        bl.Sender = senderId;
+                                        bl.Receiver = receiverId;
+                                        bl.Goods = goodId;
                                         bl.Owner = (Guid)CHKNull(reader["Owner"]);
 
                                         InsertBLFromEBL(bl);
@@ -414,18 +414,18 @@ namespace DataReplication
 
                                         InsertOwnerFromEBL(InfoOwner);
                                     }
-                                    catch (Exception xxx)
+                                    catch (Exception ex)
                                     {
-                                        System.Windows.Forms.MessageBox.Show("InsertBLFromEBL # " + xxx.Message);
+                                        System.Windows.Forms.MessageBox.Show("InsertBLFromEBL # " + ex.Message);
                                         continue;
                                     }
                                     try
                                     {
                                         InsertBLCalcreg(bl.ID.ToString(), GetCyvelinFinance(CHKNull(reader["ID"]).ToString()));
                                     }
-                                    catch (Exception xxx)
+                                    catch (Exception ex)
                                     {
-                                        System.Windows.Forms.MessageBox.Show("InsertBLCalcreg # " + xxx.Message);
+                                        System.Windows.Forms.MessageBox.Show("InsertBLCalcreg # " + ex.Message);
                                     }
                                 }
                                 #endregion
@@ -437,12 +437,12 @@ namespace DataReplication
                                     string Recev = CHKNull(reader["receiverID"]).ToString();
                                     try
                                     {
-                                        receiverId = (Guid)InsertPerson(Sender);
-                                        ownerId = (Guid)InsertPerson(Recev);
+                                        senderId = (Guid)InsertPerson(Sender);
+                                        receiverId = (Guid)InsertPerson(Recev);
                                     }
-                                    catch (Exception xxx)
+                                    catch (Exception ex)
                                     {
-                                        System.Windows.Forms.MessageBox.Show("InsertPerson # " + xxx.Message);
+                                        System.Windows.Forms.MessageBox.Show("InsertPerson # " + ex.Message);
 
                                     }
                                 }

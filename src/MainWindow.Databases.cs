@@ -79,8 +79,8 @@ namespace DataReplication
             System.Windows.Forms.FolderBrowserDialog FBD = new System.Windows.Forms.FolderBrowserDialog();
             if(FBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string FooleRoute = FBD.SelectedPath.ToString();
-                Attach_DB(FooleRoute);
+                string FolderPath = FBD.SelectedPath.ToString();
+                Attach_DB(FolderPath);
             }
         }
         #endregion

@@ -62,25 +62,25 @@ namespace DataReplication
 
 
                     //Sender info
-                    PersonInfo SenderInfo = new PersonInfo();
+                    PersonInfo pInfo = new PersonInfo();
                     try
                     {
-                        SenderInfo.Code = 0;
-                        SenderInfo.PreName = CHKNull(rdr["SENDCODE"]).ToString().Length < 11 ? "آقای" : "شرکت";
-                        SenderInfo.Name = CHKNull(rdr["NAME_SEND"]).ToString();
-                        SenderInfo.Family = CHKNull(rdr["FAMILY_SEND"]).ToString();
-                        SenderInfo.Nation = CHKNull(rdr["SENDCODE"]).ToString();
-                        SenderInfo.Law = CHKNull(rdr["SENDCODE"]).ToString().Length < 11 ? false : true;
+                        pInfo.Code = 0;
+                        pInfo.PreName = CHKNull(rdr["SENDCODE"]).ToString().Length < 11 ? "آقای" : "شرکت";
+                        pInfo.Name = CHKNull(rdr["NAME_SEND"]).ToString();
+                        pInfo.Family = CHKNull(rdr["FAMILY_SEND"]).ToString();
+                        pInfo.Nation = CHKNull(rdr["SENDCODE"]).ToString();
+                        pInfo.Law = CHKNull(rdr["SENDCODE"]).ToString().Length < 11 ? false : true;
                         int SCity = 0;
                         int.TryParse(rdr["ORIGINCODE"].ToString(), out SCity);
-                        SenderInfo.City = SCity;
-                        SenderInfo.Address = CHKNull(rdr["SENDERADDRESS"]).ToString();
-                        SenderInfo.PostalCode = CHKNull(rdr["SENDPOSTI"]).ToString();
-                        SenderInfo.Tels = CHKNull(rdr["SENDPTELS"]).ToString();
-                        SenderInfo.Fax = "";
-                        SenderInfo.Mobile = "";
-                        SenderInfo.Repository = CHKNull(rdr["SENDPOSTI"]).ToString();
-                        BL_Sender = (Guid)InsertSaferPerson(SenderInfo);
+                        pInfo.City = SCity;
+                        pInfo.Address = CHKNull(rdr["SENDERADDRESS"]).ToString();
+                        pInfo.PostalCode = CHKNull(rdr["SENDPOSTI"]).ToString();
+                        pInfo.Tels = CHKNull(rdr["SENDPTELS"]).ToString();
+                        pInfo.Fax = "";
+                        pInfo.Mobile = "";
+                        pInfo.Repository = CHKNull(rdr["SENDPOSTI"]).ToString();
+                        BL_Sender = (Guid)InsertSaferPerson(pInfo);
                     }
                     catch (Exception ex)
                     {
@@ -90,22 +90,22 @@ namespace DataReplication
                     //Reciver info
                     try
                     {
-                        SenderInfo.Code = 0;
-                        SenderInfo.PreName = CHKNull(rdr["RECEIVECODE"]).ToString().Length < 11 ? "آقای" : "شرکت";
-                        SenderInfo.Name = CHKNull(rdr["NAME_RECEIVE"]).ToString();
-                        SenderInfo.Family = CHKNull(rdr["FAMILY_RECEIVE"]).ToString();
-                        SenderInfo.Nation = CHKNull(rdr["RECEIVECODE"]).ToString();
-                        SenderInfo.Law = CHKNull(rdr["RECEIVECODE"]).ToString().Length < 11 ? false : true;
+                        pInfo.Code = 0;
+                        pInfo.PreName = CHKNull(rdr["RECEIVECODE"]).ToString().Length < 11 ? "آقای" : "شرکت";
+                        pInfo.Name = CHKNull(rdr["NAME_RECEIVE"]).ToString();
+                        pInfo.Family = CHKNull(rdr["FAMILY_RECEIVE"]).ToString();
+                        pInfo.Nation = CHKNull(rdr["RECEIVECODE"]).ToString();
+                        pInfo.Law = CHKNull(rdr["RECEIVECODE"]).ToString().Length < 11 ? false : true;
                         int RCity = 0;
                         int.TryParse(rdr["DESTCODE"].ToString(), out RCity);
-                        SenderInfo.City = RCity;
-                        SenderInfo.Address = CHKNull(rdr["RECEIVERADDRESS"]).ToString();
-                        SenderInfo.PostalCode = CHKNull(rdr["RECEIVEPOSTI"]).ToString();
-                        SenderInfo.Tels = CHKNull(rdr["RECEIVETELS"]).ToString();
-                        SenderInfo.Fax = "";
-                        SenderInfo.Mobile = "";
-                        SenderInfo.Repository = CHKNull(rdr["RECEIVEPOSTI"]).ToString();
-                        BL_Reciver = (Guid)InsertSaferPerson(SenderInfo);
+                        pInfo.City = RCity;
+                        pInfo.Address = CHKNull(rdr["RECEIVERADDRESS"]).ToString();
+                        pInfo.PostalCode = CHKNull(rdr["RECEIVEPOSTI"]).ToString();
+                        pInfo.Tels = CHKNull(rdr["RECEIVETELS"]).ToString();
+                        pInfo.Fax = "";
+                        pInfo.Mobile = "";
+                        pInfo.Repository = CHKNull(rdr["RECEIVEPOSTI"]).ToString();
+                        BL_Reciver = (Guid)InsertSaferPerson(pInfo);
                     }
                     catch (Exception ex)
                     {
@@ -232,13 +232,13 @@ namespace DataReplication
                     {
                         int Fare = 0;
                         int TerminalFare = 0;
-                        int VAT = 0;
+                        int Bascule = 0;
                         int TLoadFare = 0;
                         int Insurance = 0;
                         int BrokerCommission = 0;
                         int TaxPlus = 0;
-                        int Rent = 0;
-                        int Pay = 0;
+                        int LoadCost = 0;
+                        int UnLoadCost = 0;
                         int insuTaxPlus = 0;
                         int prefare = 0;
                         int DriverFare = 0;
@@ -251,9 +251,9 @@ namespace DataReplication
                         int.TryParse(rdr["InsuTaxPlus"].ToString(), out insuTaxPlus);
                         int.TryParse(rdr["BIMEHCOST"].ToString(), out Insurance);
                         int.TryParse(rdr["Terminal"].ToString(), out TerminalFare);
-                        int.TryParse(rdr["LoadCost"].ToString(), out Rent);
-                        int.TryParse(rdr["UNLoadCost"].ToString(), out Pay);
-                        int.TryParse(rdr["Bascule"].ToString(), out VAT);
+                        int.TryParse(rdr["LoadCost"].ToString(), out LoadCost);
+                        int.TryParse(rdr["UNLoadCost"].ToString(), out UnLoadCost);
+                        int.TryParse(rdr["Bascule"].ToString(), out Bascule);
                         int.TryParse(rdr["DrvFare"].ToString(), out DriverFare);
 
                         profile.Fare = Fare; // بارنامه
@@ -264,10 +264,10 @@ namespace DataReplication
                         profile.TaxPlus = TaxPlus == 0 ? BrokerCommission * (0.09) : TaxPlus; //اضافه بر کار مزد
                         profile.TotalFare = TLoadFare;
                         //باسکول//
-                        profile.Bascule = VAT;
-                        profile.LoadCost = Rent;
+                        profile.Bascule = Bascule;
+                        profile.LoadCost = LoadCost;
                         //تخلیه چوبی//
-                        profile.UNLoadCost = Pay;
+                        profile.UNLoadCost = UnLoadCost;
 
                         profile.PreFare = prefare;
                         profile.DrvFare = DriverFare;
@@ -333,27 +333,27 @@ namespace DataReplication
                                 }
 
                                 //Sender info
-                                PersonInfo SenderInfo = new PersonInfo();
+                                PersonInfo pInfo = new PersonInfo();
                                 try
                                 {
-                                    SenderInfo.Code = 0;
-                                    SenderInfo.PreName = CHKNull(rdr["S_TitleName"]).ToString();
-                                    SenderInfo.Name = CHKNull(rdr["S_Name"]).ToString();
-                                    SenderInfo.Family = CHKNull(rdr["S_LastName"]).ToString();
-                                    SenderInfo.Nation = CHKNull(rdr["S_MelliNumber"]).ToString();
-                                    SenderInfo.Law = CHKNull(rdr["S_MelliNumber"]).ToString().Length < 11 ? false : true;
-                                    SenderInfo.City = Convert.ToInt32(CHKNull(rdr["OriginCode"]));
+                                    pInfo.Code = 0;
+                                    pInfo.PreName = CHKNull(rdr["S_TitleName"]).ToString();
+                                    pInfo.Name = CHKNull(rdr["S_Name"]).ToString();
+                                    pInfo.Family = CHKNull(rdr["S_LastName"]).ToString();
+                                    pInfo.Nation = CHKNull(rdr["S_MelliNumber"]).ToString();
+                                    pInfo.Law = CHKNull(rdr["S_MelliNumber"]).ToString().Length < 11 ? false : true;
+                                    pInfo.City = Convert.ToInt32(CHKNull(rdr["OriginCode"]));
                                     string SAddress = CHKNull(rdr["S_Address"]).ToString();
                                     if (SAddress.IndexOf("-") == -1)
-                                        SenderInfo.Address = SAddress;
+                                        pInfo.Address = SAddress;
                                     else
-                                        SenderInfo.Address = SAddress.Split('-').Length > 1 ? SAddress.Split('-')[1] : SAddress;
-                                    SenderInfo.PostalCode = CHKNull(rdr["S_PostCode"]).ToString();
-                                    SenderInfo.Tels = CHKNull(rdr["S_Tel"]).ToString();
-                                    SenderInfo.Fax = "";
-                                    SenderInfo.Mobile = "";
-                                    SenderInfo.Repository = CHKNull(rdr["S_PostCode"]).ToString();
-                                    BL_Sender = (Guid)InsertSaferPerson(SenderInfo);
+                                        pInfo.Address = SAddress.Split('-').Length > 1 ? SAddress.Split('-')[1] : SAddress;
+                                    pInfo.PostalCode = CHKNull(rdr["S_PostCode"]).ToString();
+                                    pInfo.Tels = CHKNull(rdr["S_Tel"]).ToString();
+                                    pInfo.Fax = "";
+                                    pInfo.Mobile = "";
+                                    pInfo.Repository = CHKNull(rdr["S_PostCode"]).ToString();
+                                    BL_Sender = (Guid)InsertSaferPerson(pInfo);
                                 }
                                 catch (Exception x)
                                 {
@@ -363,25 +363,25 @@ namespace DataReplication
                                 //Reciver info
                                 try
                                 {
-                                    SenderInfo.Code = 0;
-                                    SenderInfo.PreName = CHKNull(rdr["R_TitleName"]).ToString();
-                                    SenderInfo.Name = CHKNull(rdr["R_Name"]).ToString();
-                                    SenderInfo.Family = CHKNull(rdr["R_LastName"]).ToString();
-                                    SenderInfo.Nation = CHKNull(rdr["R_MelliNumber"]).ToString();
-                                    SenderInfo.Law = CHKNull(rdr["R_MelliNumber"]).ToString().Length < 11 ? false : true;
-                                    SenderInfo.City = Convert.ToInt32(CHKNull(rdr["Destinationcode"]));
+                                    pInfo.Code = 0;
+                                    pInfo.PreName = CHKNull(rdr["R_TitleName"]).ToString();
+                                    pInfo.Name = CHKNull(rdr["R_Name"]).ToString();
+                                    pInfo.Family = CHKNull(rdr["R_LastName"]).ToString();
+                                    pInfo.Nation = CHKNull(rdr["R_MelliNumber"]).ToString();
+                                    pInfo.Law = CHKNull(rdr["R_MelliNumber"]).ToString().Length < 11 ? false : true;
+                                    pInfo.City = Convert.ToInt32(CHKNull(rdr["Destinationcode"]));
                                     string RAddress = CHKNull(rdr["R_Address"]).ToString();
                                     if (RAddress.IndexOf("-") == -1)
-                                        SenderInfo.Address = RAddress;
+                                        pInfo.Address = RAddress;
                                     else
-                                        SenderInfo.Address = RAddress.Split('-').Length > 1 ? RAddress.Split('-')[1] : RAddress;
+                                        pInfo.Address = RAddress.Split('-').Length > 1 ? RAddress.Split('-')[1] : RAddress;
 
-                                    SenderInfo.PostalCode = CHKNull(rdr["R_PostCode"]).ToString();
-                                    SenderInfo.Tels = CHKNull(rdr["R_Tel"]).ToString();
-                                    SenderInfo.Fax = "";
-                                    SenderInfo.Mobile = "";
-                                    SenderInfo.Repository = CHKNull(rdr["R_PostCode"]).ToString();
-                                    BL_Reciver = (Guid)InsertSaferPerson(SenderInfo);
+                                    pInfo.PostalCode = CHKNull(rdr["R_PostCode"]).ToString();
+                                    pInfo.Tels = CHKNull(rdr["R_Tel"]).ToString();
+                                    pInfo.Fax = "";
+                                    pInfo.Mobile = "";
+                                    pInfo.Repository = CHKNull(rdr["R_PostCode"]).ToString();
+                                    BL_Reciver = (Guid)InsertSaferPerson(pInfo);
                                 }
                                 catch (Exception x)
                                 {

@@ -473,7 +473,7 @@ namespace DataReplication
             PersianCalendar SolarCal = new PersianCalendar();
             bool FlagIsValidDate = true;
             string Numbers = "0123456789";
-            string Divider = "";
+            string Digit = "";
             int pos1 = 0;
             int pos2 = 0;
 
@@ -482,7 +482,7 @@ namespace DataReplication
             pos1 = _Date.IndexOf("/");
             if (pos1 == -1)
                 return false;
-            Divider = _Date.Substring(pos1 + 1, _Date.Length - pos1 - 1);
+            Digit = _Date.Substring(pos1 + 1, _Date.Length - pos1 - 1);
             pos2 = _Date.LastIndexOf("/");
             if (pos1 != 4 || pos2 != 7)
                 return false;
@@ -490,8 +490,8 @@ namespace DataReplication
             {
                 if (i == pos1 || i == pos2)
                     continue;
-                Divider = _Date.Substring(i, 1);
-                if (Numbers.IndexOf(Divider) == -1)
+                Digit = _Date.Substring(i, 1);
+                if (Numbers.IndexOf(Digit) == -1)
                 {
                     return false;
                 }

@@ -399,17 +399,17 @@ namespace DataReplication
         {
             try
             {
-                using (SqlConnection AdodbConnection = new System.Data.SqlClient.SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
+                using (SqlConnection SqlConn = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
                 {
-                    AdodbConnection.Open();
-                    using (SqlCommand CmdDelF = AdodbConnection.CreateCommand())
+                    SqlConn.Open();
+                    using (SqlCommand SqlCmd = SqlConn.CreateCommand())
                     {
-                        CmdDelF.CommandType = System.Data.CommandType.Text;
-                        CmdDelF.CommandText = SQL;
-                        CmdDelF.CommandTimeout = 0;
-                        CmdDelF.ExecuteNonQuery();
+                        SqlCmd.CommandType = System.Data.CommandType.Text;
+                        SqlCmd.CommandText = SQL;
+                        SqlCmd.CommandTimeout = 0;
+                        SqlCmd.ExecuteNonQuery();
                     }
-                    AdodbConnection.Close();
+                    SqlConn.Close();
                 }
             }
             catch (Exception ERR)

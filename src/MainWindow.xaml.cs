@@ -532,7 +532,7 @@ namespace DataReplication
         private void bw_DoWorkRMTOData(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            Guid blGood = Guid.Empty, sender_id = Guid.Empty, insurance = Guid.Empty, sender_Person_id = Guid.Empty;
+            Guid blGood = Guid.Empty, receiver_id = Guid.Empty, insurance = Guid.Empty, sender_id = Guid.Empty;
             int counter = 0;
 
             try
@@ -540,7 +540,7 @@ namespace DataReplication
                 foreach (System.Data.DataRow dr in dtexcel.Rows)
                 {
                     worker.ReportProgress(++counter);
-                    blGood = sender_id = insurance = sender_Person_id = Guid.Empty;
+                    blGood = receiver_id = insurance = sender_id = Guid.Empty;
                     #region InsertInsuContract
 
                     InsuInfo iinfo = new InsuInfo();
@@ -608,7 +608,7 @@ namespace DataReplication
                         pInfo.Mobile = "";
                         pInfo.Repository = CHKNull(dr["SENDCODE"]).ToString();
 
-                        sender_Person_id = (Guid)InsertSaferPerson(pInfo);
+                        sender_id = (Guid)InsertSaferPerson(pInfo);
                         #endregion
                     }
                     catch (Exception ex)
@@ -636,7 +636,7 @@ namespace DataReplication
                         pInfo.Mobile = "";
                         pInfo.Repository = CHKNull(dr["RECEIVECODE"]).ToString();
 
-                        sender_id = (Guid)InsertSaferPerson(pInfo);
+                        receiver_id = (Guid)InsertSaferPerson(pInfo);
                         #endregion
                     }
                     catch (Exception ex)
@@ -734,8 +734,8 @@ namespace DataReplication
                         bl.MainTC = "";
                         bl.DriverCash = false;
 
-                        bl.Sender = sender_Person_id;
-                        bl.Receiver = sender_id;
+                        bl.Sender = sender_id;
+                        bl.Receiver = receiver_id;
                         bl.Goods = blGood;
                         bl.ContractID = insurance;
 
