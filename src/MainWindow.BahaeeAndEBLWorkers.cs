@@ -137,9 +137,9 @@ namespace DataReplication
                                     if (CHKNull(reader["BLNo"]).ToString() != "")
                                         bl.TONumber = Convert.ToInt32(CHKNull(reader["BLNo"]));
                                     if (CHKNull(reader["BLDate"]).ToString() != "")
-                                        bl.TODate = CHKNull(reader["BLDate"]).ToString(); ;
+                                        bl.TODate = CHKNull(reader["BLDate"]).ToString();
                                     if (CHKNull(reader["BLDate"]).ToString() != "")
-                                        bl.LadingTime = CHKNull(reader["BLDate"]).ToString(); ;
+                                        bl.LadingTime = CHKNull(reader["BLDate"]).ToString();
 
                                     if (CHKNull(reader["BLDate"]).ToString() != "")
                                         bl.ArrivalApproximateDate = CHKNull(reader["BLDate"]).ToString();
@@ -158,7 +158,7 @@ namespace DataReplication
                                         Driver1Info.livingCity = CHKNull(reader["Drv1livingCity"]).ToString();
                                         Driver1Info.driverTel = CHKNull(reader["Drv1Tel"]).ToString();
                                         Driver1Info.address = "";
-                                        Driver1Info.nationCode = CHKNull(reader["Drv1Nation"]).ToString(); ;
+                                        Driver1Info.nationCode = CHKNull(reader["Drv1Nation"]).ToString();
                                         SaveSaferDriver(bl.Driver1, Driver1Info);
                                     }
                                     if (bl.Driver2 != "" && bl.Driver2 != "0")
@@ -323,9 +323,9 @@ namespace DataReplication
                                         if (CHKNull(reader["TONo"]).ToString() != "")
                                             bl.TONumber = Convert.ToInt32(CHKNull(reader["TONo"]));
                                         if (CHKNull(reader["TODate"]).ToString() != "")
-                                            bl.TODate = CHKNull(reader["TODate"]).ToString(); ;
+                                            bl.TODate = CHKNull(reader["TODate"]).ToString();
                                         if (CHKNull(reader["LadingTime"]).ToString() != "")
-                                            bl.LadingTime = CHKNull(reader["LadingTime"]).ToString(); ;
+                                            bl.LadingTime = CHKNull(reader["LadingTime"]).ToString();
 
                                         bl.ContractID = reader["ContractID"];
                                         SaveInsuInfo(bl.ContractID);
@@ -377,11 +377,8 @@ namespace DataReplication
                                         bl.Rahgiry = CHKNull(reader["Rahgiry"]).ToString();
                                         bl.Auxiliary = CHKNull(reader["Auxiliary"]).ToString();
                                         bl.WSTC = CHKNull(reader["WSTC"]).ToString();
-                                        bl.Rahgiry = CHKNull(reader["Rahgiry"]).ToString();
-                                        bl.Auxiliary = CHKNull(reader["Auxiliary"]).ToString();
                                         bl.Plaque = CHKNull(reader["Plaque"]).ToString();
                                         bl.PlaqueSeri = CHKNull(reader["PlaqueSeri"]).ToString();
-                                        bl.WSTC = CHKNull(reader["WSTC"]).ToString();
                                         bl.IsPrinted = Convert.ToBoolean(CHKNull(reader["IsPrinted"]));
                                         bl.StorageType = Convert.ToInt32(CHKNull(reader["StorageType"]));
                                         bl.OrderState = Convert.ToInt32(CHKNull(reader["OrderState"]));
@@ -709,7 +706,7 @@ namespace DataReplication
                     }
                     catch (Exception ex)
                     {
-                        System.Windows.MessageBox.Show(ex.Message.ToString());
+                        System.Windows.MessageBox.Show(ex.Message);
                     }
                 }
             }

@@ -31,25 +31,11 @@ namespace DataReplication
         public string  Init_ConnectionCyvelin(string Catalog)
         {
             string CONN = "";
-            switch ((CURRENTSTATE == REPSTATE.SABABACK || CURRENTSTATE == REPSTATE.SABAPATH) ? 1 : 0)
-            {
-                case 0:
-                    CONN = "Data Source=.\\Cyvelin_Transport;Initial Catalog=" + Catalog + ";Asynchronous Processing=True;MultipleActiveResultSets=True;User ID=sa;Password=<PASSWORD>;TrustServerCertificate=True"; 
-                    break;
-
-                case 1:
-                    CONN = "Server = .\\IEBLS;Database=" + Catalog + ";User Id=sa;Password=<PASSWORD>;Persist Security Info=false;Integrated Security=false;Asynchronous Processing=True;";
-                    break;
-            }
-
-            try
-            {
-                return CONN;
-            }
-            catch (Exception E)
-            {
-                throw new System.Exception(E.Message);
-            }
+            if (CURRENTSTATE != REPSTATE.SABABACK && CURRENTSTATE != REPSTATE.SABAPATH)
+                CONN = "Data Source=.\\Cyvelin_Transport;Initial Catalog=" + Catalog + ";Asynchronous Processing=True;MultipleActiveResultSets=True;User ID=sa;Password=<PASSWORD>;TrustServerCertificate=True";
+            else
+                CONN = "Server = .\\IEBLS;Database=" + Catalog + ";User Id=sa;Password=<PASSWORD>;Persist Security Info=false;Integrated Security=false;Asynchronous Processing=True;";
+            return CONN;
         }
 
         public static object CHKNull(object Value)
@@ -79,7 +65,7 @@ namespace DataReplication
             System.Windows.Forms.FolderBrowserDialog FBD = new System.Windows.Forms.FolderBrowserDialog();
             if(FBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string FolderPath = FBD.SelectedPath.ToString();
+                string FolderPath = FBD.SelectedPath;
                 Attach_DB(FolderPath);
             }
         }

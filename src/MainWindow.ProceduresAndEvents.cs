@@ -130,8 +130,6 @@ namespace DataReplication
 
         private NewCyvelinFinance GetCyvelinFinance(int BLID, int TotalFare, int PreFare)
         {
-            object ID = Guid.Empty;
-            byte MANDCODE = (byte)0;
             int VALUE = 0;
             NewCyvelinFinance SABAFINANCE = new NewCyvelinFinance();
             using (SqlConnection SqlConn = new SqlConnection(Init_ConnectionCyvelin("amirkabir2a")))
@@ -149,10 +147,9 @@ namespace DataReplication
                         {
                             while (SqlDReader.Read())
                             {
-                                byte ResMandCode = (byte)0;
+                                byte ResMandCode = 0;
                                 byte.TryParse(CHKNull(SqlDReader["MandatoryCode"]).ToString(), out ResMandCode);
-                                MANDCODE = ResMandCode;
-                                switch (MANDCODE)
+                                switch (ResMandCode)
                                 {
                                     case 1:
                                         int.TryParse(CHKNull(SqlDReader["amount"]).ToString(), out VALUE);
@@ -200,8 +197,6 @@ namespace DataReplication
         private NewCyvelinFinance GetCyvelinFinance(string BLID)
         {
 
-            object ID = Guid.Empty;
-            byte MANDCODE = (byte)0;
             int VALUE = 0;
             NewCyvelinFinance SABAFINANCE = new NewCyvelinFinance();
             using (SqlConnection SqlConn = new SqlConnection(Init_Connection("CYVELIN1")))
@@ -213,17 +208,16 @@ namespace DataReplication
                     SqlCmd.CommandType = CommandType.Text;
                     SqlCmd.CommandTimeout = 0;
                     SqlCmd.CommandText = SQLSTR;
-                    SqlCmd.Parameters.AddWithValue("@orderVehicleID", BLID.ToString());
+                    SqlCmd.Parameters.AddWithValue("@orderVehicleID", BLID);
                     try
                     {
                         using (SqlDataReader SqlDReader = SqlCmd.ExecuteReader())
                         {
                             while (SqlDReader.Read())
                             {
-                                byte ResMandCode = (byte)0;
+                                byte ResMandCode = 0;
                                 byte.TryParse(CHKNull(SqlDReader["MandatoryCode"]).ToString(), out ResMandCode);
-                                MANDCODE = ResMandCode;
-                                switch (MANDCODE)
+                                switch (ResMandCode)
                                 {
                                     case 1:
                                         int.TryParse(CHKNull(SqlDReader["amount"]).ToString(), out VALUE);
@@ -360,7 +354,6 @@ namespace DataReplication
         {
             try
             {
-                object resid = Guid.Empty;
                 List<SqlParameter> SQLPARAMS = new List<SqlParameter>();
                 SQLPARAMS.Add(new SqlParameter("NOKART", NOKart));
                 SQLPARAMS.Add(new SqlParameter("Name", DRV.Name));
@@ -422,7 +415,6 @@ namespace DataReplication
         {
             try
             {
-                object resid = Guid.Empty;
                 List<SqlParameter> SQLPARAMS = new List<SqlParameter>();
                 SQLPARAMS.Add(new SqlParameter("ID", ID));
                 RunSTP("STP_Insert_InsuranceInfoFromReplicatie", SQLPARAMS);
@@ -438,7 +430,6 @@ namespace DataReplication
         {
             try
             {
-                object resid = Guid.Empty;
                 List<SqlParameter> SQLPARAMS = new List<SqlParameter>();
                 SQLPARAMS.Add(new SqlParameter("NOKART", NOKart));
                 SQLPARAMS.Add(new SqlParameter("PlaqueNo", VHL.Plaque));
@@ -482,7 +473,6 @@ namespace DataReplication
             pos1 = _Date.IndexOf("/");
             if (pos1 == -1)
                 return false;
-            Digit = _Date.Substring(pos1 + 1, _Date.Length - pos1 - 1);
             pos2 = _Date.LastIndexOf("/");
             if (pos1 != 4 || pos2 != 7)
                 return false;
@@ -684,7 +674,7 @@ namespace DataReplication
             FolderBrowserDialog fdlg = new FolderBrowserDialog();
             if (fdlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string DBPath = fdlg.SelectedPath.ToString();
+                string DBPath = fdlg.SelectedPath;
                 Attach_EBLDB(DBPath);
             }
         }

@@ -264,7 +264,7 @@ namespace DataReplication
                                 PERSON.Name = CHKNull(SQLREAD1["Name"]).ToString();
                                 PERSON.Family = CHKNull(SQLREAD1["Family"]).ToString();
                                 PERSON.Nation = CHKNull(SQLREAD1["Nation"]).ToString();
-                                PERSON.Law = (PERSON.Nation.Length == 10 ? 0 : 1) == 0 ? false : true;
+                                PERSON.Law = PERSON.Nation.Length != 10;
                                 PERSON.City = Convert.ToInt32(CHKNull(SQLREAD1["City"]));
                                 PERSON.Address = CHKNull(SQLREAD1["Address"]).ToString();
                                 PERSON.PostalCode = CHKNull(SQLREAD1["PostalCode"]).ToString();

@@ -54,8 +54,8 @@ namespace DataReplication
                         if (chkBLInfo.IsChecked == true)
                         {
                             Create_Views();
-                            Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text.ToString()));
-                            End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text.ToString()));
+                            Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text));
+                            End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text));
                             bw.DoWork += new DoWorkEventHandler(bw_DoWorkCyvelinData);
                             SetMaxBLValue();
                         }
@@ -73,8 +73,8 @@ namespace DataReplication
                     {
                         Create_User();
                         Create_EBLCyvelin_Views();
-                        Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text.ToString()));
-                        End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text.ToString()));
+                        Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text));
+                        End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text));
                         bw.DoWork += new DoWorkEventHandler(bw_DoWorkCyvelinEBLData);
                         SetMaxBLCyvelinEBLValue();
                     }
@@ -85,8 +85,8 @@ namespace DataReplication
                     {
                         Create_User();
                         Create_EBLCyvelin_Views();
-                        Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text.ToString()));
-                        End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text.ToString()));
+                        Start = (txtAzTarikh.Text.Trim() == "" ? Convert_Sh_Gr("1386/01/01") : Convert_Sh_Gr(txtAzTarikh.Text));
+                        End = (txtTatarikh.Text.Trim() == "" ? Convert_Sh_Gr("1450/12/29") : Convert_Sh_Gr(txtTatarikh.Text));
                         bw.DoWork += new DoWorkEventHandler(bw_DoWorkCyvelinEBLData);
                         SetMaxBLCyvelinEBLValue();
                     }
